@@ -169,7 +169,7 @@ namespace IDEA.Logging
         /// </summary>
         private static readonly string _appDataDir = Path.Combine(
             Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.Create),
-            $"iDEA\\{Process.GetCurrentProcess().ProcessName}");
+            "iDEA", Process.GetCurrentProcess().ProcessName);
 
         /// <summary>
         /// Gets the configuration directory, creating it if it does not exist.
