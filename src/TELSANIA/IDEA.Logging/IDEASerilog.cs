@@ -144,10 +144,6 @@ namespace IDEA.Logging
                 CreateDefaultJson(basePath, false);
                 CreateLogger(basePath);
             }
-            catch (Exception)
-            {
-                throw;
-            }
         }
 
         /// <summary>
